@@ -1,0 +1,75 @@
+using Microsoft.Win32;
+
+namespace CustomBandObjectLib
+{
+	/// <summary>
+	/// Summary description for ClassRegistryHandler.
+	/// </summary>
+	public class RegistryHandler
+	{
+		public RegistryHandler()
+		{
+			CheckReg();
+		}
+		/// <summary>
+		/// Creates the key under HKLM with empty values only when it is missing. Opening it for
+		/// write needs write access to HKLM. An existing key is left as is.
+		/// </summary>
+		private void CheckReg()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			if(RKey==null){
+				RKey = Registry.LocalMachine.CreateSubKey("Software\\TorrentBar");
+				RKey.SetValue("Server","");
+				RKey.SetValue("Port","");
+				RKey.SetValue("Login","");
+				RKey.SetValue("Password","");
+				RKey.SetValue("Refresh","");
+				RKey.SetValue("Favorites","");
+			}
+		}
+		/// <summary>
+		/// Each getter expects the key and value to exist. A missing one makes ToString throw
+		/// NullReferenceException.
+		/// </summary>
+		public string GetServer()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Server").ToString();
+		}
+		public string GetPort()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Port").ToString();
+		}
+		public string GetLogin()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Login").ToString();
+		}
+		public string GetPassword()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Password").ToString();
+		}
+		public string GetRefresh()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Refresh").ToString();
+		}
+		public string GetFavorites()
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
+			return RKey.GetValue("Favorites").ToString();
+		}
+		/// <summary>
+		/// Replaces the whole list, which must keep the four-field comma format LoadFavorites
+		/// reads. Loaded favourites are not refreshed by this call.
+		/// </summary>
+		public void SetFavorites(string favs)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Favorites", favs);
+		}
+	}
+}
