@@ -73,7 +73,7 @@ namespace CustomBandObjectLib
 
                     // IE must be advised first, because the sink is what raises the download
                     // event.
-                    IE.Sink.SpecialFileDownLoadEvent += new IEEvents.SpecialFileDownloadDelegate(this.BandObject_SpecialFileDownLoadEvent);
+                    ((IEEvents)IE.Sink).SpecialFileDownLoadEvent += new IEEvents.SpecialFileDownloadDelegate(this.BandObject_SpecialFileDownLoadEvent);
                     Post = new PostThread(this, oCommon);
                     Post.XmlChangeEvent += new PostThread.XmlChangeDelegate(this.post_XmlChangeEvent);
                 }

@@ -84,7 +84,7 @@ namespace CustomBandObjectLib
 					base.Show();
 					if(!IE.IsAdvised())
 						IE.Advise();
-					IE.Sink.SpecialFileDownLoadEvent +=new IEEvents.SpecialFileDownloadDelegate(BandObject_SpecialFileDownLoadEvent);
+					((IEEvents)IE.Sink).SpecialFileDownLoadEvent +=new IEEvents.SpecialFileDownloadDelegate(BandObject_SpecialFileDownLoadEvent);
 					Post = new PostThread(this, this.oCommon);
 					Post.XmlChangeEvent += new PostThread.XmlChangeDelegate(post_XmlChangeEvent);
 				}

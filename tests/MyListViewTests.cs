@@ -1,0 +1,47 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace Tests
+{
+	public class MyListViewTests
+	{
+		public static string Row(string id, string name, string size, int health)
+		{
+			return "<table><ObjectID show=\"0\">" + id + "</ObjectID><Name show=\"1\">" + name + "</Name><Size show=\"1\">" + size
+				+ "</Size><Health show=\"0\">" + health + "</Health></table>";
+		}
+
+		public static string List(params string[] rows)
+		{
+			return "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?><LIST>" + string.Join("", rows) + "</LIST>";
+		}
+
+		[Fact]
+		public void ReadXMLShowsEachTableAsARow()
+		{
+			using(myListView.myListView list = new myListView.myListView())
+			{
+				list.ReadXML(List(Row("11", "first", "1.5 MB", 1), Row("12", "second", "2 MB", 6)));
+
+				Assert.Equal(2, list.Items.Count);
+				Assert.Equal(new[] { "11", "first", "1.5 MB" }, Texts(list.Items[0]));
+				Assert.Equal(new[] { "12", "second", "2 MB" }, Texts(list.Items[1]));
+				Assert.Equal(0, list.Items[0].ImageIndex);
+				Assert.Equal(5, list.Items[1].ImageIndex);
+				Assert.Equal(4, list.Columns.Count);
+				Assert.Equal(0, list.Columns[0].Width);
+				Assert.Equal(100, list.Columns[1].Width);
+				Assert.Equal(100, list.Columns[2].Width);
+				Assert.Equal(0, list.Columns[3].Width);
+			}
+		}
+
+		private static string[] Texts(ListViewItem item)
+		{
+			string[] texts = new string[item.SubItems.Count];
+			for(int i = 0; i < texts.Length; i++)
+				texts[i] = item.SubItems[i].Text;
+			return texts;
+		}
+	}
+}
