@@ -36,6 +36,22 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void AReloadWithFewerRowsThanTheSelectedIndexSelectsNone()
+		{
+			using(myListView.myListView list = new myListView.myListView())
+			{
+				list.ReadXML(List(Row("1", "a", "1 MB", 1), Row("2", "b", "1 MB", 1), Row("3", "c", "1 MB", 1)));
+				list.Items[2].Selected = true;
+
+				list.ReadXML(List(Row("1", "a", "1 MB", 1), Row("2", "b", "1 MB", 1)));
+
+				Assert.Equal(2, list.Items.Count);
+				Assert.Equal(-1, list.GetSelectedItem());
+				Assert.Empty(list.SelectedIndices);
+			}
+		}
+
 		private static string[] Texts(ListViewItem item)
 		{
 			string[] texts = new string[item.SubItems.Count];

@@ -155,7 +155,9 @@ namespace myListView
             }
 
             // selectedItem is kept across reloads, so after Items.Clear it reselects the same
-            // position; a reload with fewer rows than that index throws.
+            // position; a reload with fewer rows than that index leaves no row selected.
+            if (selectedItem >= Items.Count)
+                selectedItem = -1;
             if (selectedItem != -1)
                 Items[selectedItem].Selected = true;
         }

@@ -76,7 +76,7 @@ namespace CustomBandObjectLib
 			return triggers;
 		}
 		/// <summary>
-		/// Turns the host's triggers into an alternation, each prefixed with a backslash. For
+		/// Turns the host's triggers into an alternation, each escaped as literal text. For
 		/// example, ".torrent;.php" gives "\.torrent|\.php". Lookup errors are swallowed, and the
 		/// result is then "".
 		/// </summary>
@@ -93,7 +93,7 @@ namespace CustomBandObjectLib
 			System.Text.StringBuilder sRegEx= new System.Text.StringBuilder("");
 			if (triggers != null && triggers[0] != "")
 				for (int i=0; i<triggers.Length ;i++)
-					sRegEx.Append("\\"+triggers[i]+"|");
+					sRegEx.Append(System.Text.RegularExpressions.Regex.Escape(triggers[i])+"|");
 			return sRegEx.ToString().TrimEnd('|');
 		}
 
@@ -105,18 +105,18 @@ namespace CustomBandObjectLib
 		{
 			string sURL = (string)oURL;
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create(sURL);
-			// get the response headers
-			WebResponse server_response = request.GetResponse();
-			if (server_response.ContentType=="application/x-bittorrent")
-				return true;
+			// get the response headers; each response is closed, so its connection is free again
+			using (WebResponse server_response = request.GetResponse())
+				if (server_response.ContentType=="application/x-bittorrent")
+					return true;
 			// An HttpWebRequest is usable for one response only, so the cookie attempt needs a new
 			// request.
 			request = (HttpWebRequest) WebRequest.Create(sURL);
 			if (FavHandler.GetFavoriteCookie(new Uri(sURL).Host))
 				request.CookieContainer = GetUriCookieContainer(new Uri(sURL));
-			server_response = request.GetResponse();
-			if (server_response.ContentType=="application/x-bittorrent")
-				return true;
+			using (WebResponse server_response = request.GetResponse())
+				if (server_response.ContentType=="application/x-bittorrent")
+					return true;
 			return false;
 		}
 	}

@@ -99,8 +99,10 @@ namespace CustomBandObjectLib
 		/// </summary>
 		private void ParseResponse(Stream stream, Protocol.Commands command)
 		{
-			obj = oCommon.Parser.DoParse(ref stream, command);
-			stream.Close();
+			// An ERROR reply throws out of the parse; the stream is closed all the same, or its
+			// connection would stay taken and the requests after it would wait for ever.
+			try { obj = oCommon.Parser.DoParse(ref stream, command); }
+			finally { stream.Close(); }
 			// Only responses carrying a download list raise the change event.
 			if (obj.List != null)
 			{

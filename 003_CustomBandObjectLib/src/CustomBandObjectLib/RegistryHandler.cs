@@ -62,6 +62,31 @@ namespace CustomBandObjectLib
 			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
 			return RKey.GetValue("Favorites").ToString();
 		}
+		public void SetServer(string server)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Server", server);
+		}
+		public void SetPort(string port)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Port", port);
+		}
+		public void SetLogin(string login)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Login", login);
+		}
+		public void SetPassword(string password)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Password", password);
+		}
+		public void SetRefresh(string refresh)
+		{
+			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
+			RKey.SetValue("Refresh", refresh);
+		}
 		/// <summary>
 		/// Replaces the whole list, which must keep the four-field comma format LoadFavorites
 		/// reads. Loaded favourites are not refreshed by this call.
