@@ -8,9 +8,10 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -f /u
   DEBIAN_FRONTEND=noninteractive apt-get install -y mono-runtime mono-devel libmono-system-windows-forms4.0-cil xvfb xauth
 fi
 dotnet build TorrentBar.slnx -nologo -v quiet
+gcc -shared -fPIC -O2 -Wall -o bin/libwininet.so stubs/wininet/wininet.c
 export MONO_IOMAP=all
 set +e
-xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -parallel none 2>&1 | tee bin/tests.log
+xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -parallel none -noshadow 2>&1 | tee bin/tests.log
 set -e
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' bin/tests.log | tail -1)
 [ -n "$summary" ] || { echo "0 passed, 1 failed"; exit 1; }

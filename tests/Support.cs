@@ -18,6 +18,11 @@ namespace Tests
 	/// </summary>
 	public static class Support
 	{
+		/// <summary>
+		/// Every band polls on a pool thread of its own for as long as the process lives (hiding
+		/// it, which ends that, can't run on Mono), and the tests make many bands in one process.
+		/// </summary>
+		public static readonly bool Threads = ThreadPool.SetMinThreads(64, 64);
 		public static readonly int ServerPort = FreePort();
 		public static readonly TorrentServer.TorrentServer Server = StartServer();
 		public static readonly Site Web = new Site();
@@ -121,6 +126,16 @@ namespace Tests
 			string downloads = Post(Request(singleton, "getDownloadManager", ""), "_object_id");
 			Post(Request(downloads, "addDownload[Torrent]", "<ENTRY><OBJECT><_object_id>" + torrent + "</_object_id></OBJECT></ENTRY>"), "ERROR");
 			return name;
+		}
+
+		/// <summary>
+		/// Whether the server lists a download of that name, asked by hand.
+		/// </summary>
+		public static bool Listed(string name)
+		{
+			string singleton = Post("<REQUEST><METHOD>getSingleton</METHOD></REQUEST>", "_object_id");
+			string downloads = Post(Request(singleton, "getDownloadManager", ""), "_object_id");
+			return Post(Request(downloads, "getDownloads", ""), "RESPONSE").Contains(name);
 		}
 
 		public static string Request(string objectId, string method, string parameters)

@@ -47,7 +47,6 @@ namespace TorrentServer
 			this.login = login;
 			this.password = password;
 			listener.Prefixes.Add("http://localhost:" + port + "/");
-			listener.AuthenticationSchemes = login == null ? AuthenticationSchemes.Anonymous : AuthenticationSchemes.Basic;
 			singleton = NewObject("singleton");
 			downloadManager = NewObject("download manager");
 			torrentManager = NewObject("torrent manager");
@@ -71,14 +70,16 @@ namespace TorrentServer
 				HttpListenerContext context;
 				try { context = listener.GetContext(); }
 				catch(Exception) { return; }
-				ThreadPool.QueueUserWorkItem(delegate { Answer(context); });
+				new Thread(delegate() { Answer(context); }) { IsBackground = true }.Start();
 			}
 		}
 
 		private void Answer(HttpListenerContext context)
 		{
-			HttpListenerBasicIdentity user = context.User == null ? null : context.User.Identity as HttpListenerBasicIdentity;
-			if(login != null && (user == null || user.Name != login || user.Password != password))
+			// Basic credentials are read here: the listener's own Basic scheme hangs under Mono
+			// when requests come at once.
+			string credentials = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(login + ":" + password));
+			if(login != null && context.Request.Headers["Authorization"] != credentials)
 			{
 				context.Response.StatusCode = 401;
 				context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"TorrentServer\"");
