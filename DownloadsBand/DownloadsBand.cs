@@ -106,7 +106,9 @@ namespace DownloadsBand
 		protected override void OnExplorerAttached(EventArgs ea)
 		{
 			base.OnExplorerAttached(ea);
-			CreateHandle();
+			// The list and the log are marshalled to the thread that attaches the band.
+			if(!IsHandleCreated)
+				CreateHandle();
 			oCommon.Logger.EntryWrittenEvent += new LogEventHandler(Logger_EntryWrittenEvent);
 			serverBox.Text = oCommon.Reg.GetServer();
 			portBox.Text = oCommon.Reg.GetPort();
