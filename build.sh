@@ -9,7 +9,6 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -f /u
 fi
 dotnet build TorrentBar.slnx -nologo -v quiet
 gcc -shared -fPIC -O2 -Wall -o bin/libwininet.so stubs/wininet/wininet.c
-export MONO_IOMAP=all
 set +e
 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" bin/Tests.dll -parallel none -noshadow 2>&1 | tee bin/tests.log
 set -e

@@ -58,11 +58,6 @@ namespace TorrentServer
 			new Thread(Listen) { IsBackground = true }.Start();
 		}
 
-		public void Stop()
-		{
-			listener.Close();
-		}
-
 		private void Listen()
 		{
 			while(listener.IsListening)
