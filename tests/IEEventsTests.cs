@@ -60,6 +60,9 @@ namespace Tests
 			System.Threading.Thread.Sleep(500);
 			Assert.False(Support.Listed("refused"));
 			Assert.DoesNotContain("/page.html ", Support.Web.Cookies);
+			// The refused link went back to the browser, and the next torrent is caught again.
+			Assert.Contains("taken by the sink", Navigate(band, Support.Web.Url("/files/next.torrent")));
+			Assert.True(Support.WaitFor(() => Support.Listed("next")));
 		}
 
 		[Fact]

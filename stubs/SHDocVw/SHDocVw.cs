@@ -19,6 +19,7 @@ namespace SHDocVw
 
 	public interface InternetExplorer
 	{
+		void Navigate2(ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers);
 	}
 
 	public class InternetExplorerClass : InternetExplorer, UCOMIConnectionPointContainer

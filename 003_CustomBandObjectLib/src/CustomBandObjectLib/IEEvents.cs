@@ -104,9 +104,9 @@ namespace CustomBandObjectLib
 				SpecialFileDownLoadEvent(new SpecialFileDownloadEventArgs((string)sURL));
 				return;
 			}
-			//Иначе запускаем снова событие BeforeNavigate2
+			//Иначе браузер снова переходит по той же ссылке, и её FileDownload пропускается
 			globalFlag = false;
-			BeforeNavigate2(pDisp, ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers, ref Cancel);
+			((InternetExplorer)pDisp).Navigate2(ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers);
 			return;
 		}
 
