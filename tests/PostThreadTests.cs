@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 using CustomBandObjectLib;
 using Xunit;
 
@@ -73,6 +74,22 @@ namespace Tests
 			Act(band, BandObjectAction.Type.Delete, id, "remove: ok");
 			Assert.Null(Support.Field(Last(), name, "ObjectID"));
 			Assert.NotNull(Support.Field(Last(), "kept", "ObjectID"));
+		}
+
+		[Fact]
+		public void DeletingTheLastDownloadEmptiesTheList()
+		{
+			Support.Seed("last");
+			CustomBandObject band = Show("localhost", "secret", "60", "");
+			band.ShowDW(true);
+			Assert.True(Support.WaitFor(() => lists.Count > 0));
+			XmlDocument list = new XmlDocument();
+			list.LoadXml(Last());
+
+			// The server is shared by every test: each download it holds is deleted, the last one last.
+			foreach(XmlNode id in list.SelectNodes("/LIST/table/ObjectID"))
+				Act(band, BandObjectAction.Type.Delete, id.InnerText, "remove: ok");
+			Assert.DoesNotContain("<table>", Last());
 		}
 
 		/// <summary>

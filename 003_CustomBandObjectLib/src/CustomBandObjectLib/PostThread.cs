@@ -103,7 +103,8 @@ namespace CustomBandObjectLib
 			// connection would stay taken and the requests after it would wait for ever.
 			try { obj = oCommon.Parser.DoParse(ref stream, command); }
 			finally { stream.Close(); }
-			// Only responses carrying a download list raise the change event.
+			// Only responses carrying a download list raise the change event; a getDownloads
+			// reply always carries one, empty when the server has no downloads.
 			if (obj.List != null)
 			{
 				XmlChangeEvent(obj.List);

@@ -127,10 +127,11 @@ namespace CustomBandObjectLib
 			// Reset so that a response without a list does not re-send the previous one.
 			obj.List = null;
 			XMLReader oReader = new XMLReader(ref obj, ref stream, command);
-			if (obj.List != null)
+			if (obj.List != null || command == Protocol.Commands.getDownloads)
 			{
 				// Wraps the raw list fragments in an ISO-8859-1 XML declaration and a single LIST
-				// root, so the handler receives a complete document.
+				// root, so the handler receives a complete document; a getDownloads reply with no
+				// ENTRY gives an empty LIST, so the grid shows no rows.
 				StringBuilder oList = new StringBuilder();
 				oList.Insert(0, @"<?xml version=""1.0"" encoding=""ISO-8859-1""?>");
 				oList.Append(@"<LIST>");
