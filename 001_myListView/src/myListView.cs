@@ -76,7 +76,8 @@ namespace myListView
             bool firstElement = true;
 
             Items.Clear();
-            XmlTextReader rd = new XmlTextReader(GetStream(xml));
+            // The text is read as text, so no byte encoding has to match its declaration.
+            XmlTextReader rd = new XmlTextReader(new StringReader(xml));
             rd.XmlResolver = null;
             while (rd.Read())
             {
@@ -98,6 +99,9 @@ namespace myListView
                                          if (firstPass) firstPass = !firstPass;
                                         break;
                                     }
+                                    // Only elements are fields; whitespace between them is not.
+                                    if (rd.NodeType != XmlNodeType.Element)
+                                        continue;
                                     // Columns are only built while firstPass is true, which lasts
                                     // until the first closing table tag; later tables and reloads
                                     // reuse those columns and must carry the same fields in the
@@ -136,7 +140,9 @@ namespace myListView
                                         lv2.SubItems.Add(rd.ReadString());
                                     }
                                     else if (rd.Name == "Health")
-                                        lv2.ImageIndex = int.Parse(rd.ReadString()) - 1;
+                                        // Health also fills its own hidden column, so later values
+                                        // keep their columns' indices.
+                                        lv2.ImageIndex = int.Parse(lv2.SubItems.Add(rd.ReadString()).Text) - 1;
                                     else
                                     {
                                         firstElement = false;
@@ -184,6 +190,8 @@ namespace myListView
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && components != null)
+                components.Dispose();
             base.Dispose(disposing);
         }
 
