@@ -55,6 +55,8 @@ namespace Tests
 			Assert.Contains("taken by the sink", Navigate(band, Support.Web.Url("/download.php?id=triggered")));
 			Assert.Contains("taken by the sink", Navigate(band, Support.Web.Url("/private/download.php?id=refused")));
 			Assert.Contains("left to the browser", Navigate(band, Support.Web.Url("/page.html")));
+			// A check that can't reach its host goes back to the browser too.
+			Assert.Contains("taken by the sink", Navigate(band, "http://localhost:" + Support.FreePort() + "/download.php?id=unreachable"));
 			Assert.True(Support.WaitFor(() => Support.Listed("triggered")));
 			Assert.True(Support.WaitFor(() => Support.Web.Cookies.Contains("/private/download.php?id=refused ")));
 			System.Threading.Thread.Sleep(500);

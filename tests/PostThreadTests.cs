@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using System.Xml;
 using CustomBandObjectLib;
 using Xunit;
@@ -64,7 +66,14 @@ namespace Tests
 			Assert.True(Support.WaitFor(() => Support.Field(Last(), name, "ObjectID") != null));
 			string id = Support.Field(Last(), name, "ObjectID");
 
-			Act(band, BandObjectAction.Type.Stop, id, "stop: ok");
+			// Two actions given at once each reach their own download.
+			lock(Support.Server.Requests)
+				Support.Server.Requests.Clear();
+			band.Action((int)BandObjectAction.Type.Stop, id);
+			band.Action((int)BandObjectAction.Type.Stop, Support.Field(Last(), "kept", "ObjectID"));
+			Assert.True(Support.WaitFor(() => { lock(Support.Server.Requests) return Support.Server.Requests.FindAll(r => r == "stop: ok").Count == 2; }));
+			band.Action((int)BandObjectAction.Type.Refresh, null);
+			Assert.True(Support.WaitFor(() => Support.Field(Last(), "kept", "Status") == "Stopped"));
 			Assert.Equal("Stopped", Support.Field(Last(), name, "Status"));
 			Act(band, BandObjectAction.Type.Start, id, "start: ok");
 			Assert.Equal("Downloading", Support.Field(Last(), name, "Status"));
@@ -128,6 +137,40 @@ namespace Tests
 			Assert.True(Support.WaitFor(() => lists.Count > seen));
 			Assert.Equal("1.54 MB", Support.Field(Last(), "byurl", "Size"));
 			Assert.Equal("1.54 MB", Support.Field(Last(), "asdata", "Size"));
+		}
+
+		[Fact]
+		public void BeforeAnyReplyAnActionIsLoggedAndATorrentIsSentWithItsData()
+		{
+			CustomBandObject band = Show("", "secret", "60", "0,1,localhost,");
+			List<string> log = Support.Log(band);
+			band.ShowDW(true);
+			Assert.True(Support.WaitFor(() => log.Count > 0));
+
+			band.Action((int)BandObjectAction.Type.Stop, "1001");
+			Assert.True(Support.WaitFor(() => log.Count > 1));
+			new RegistryHandler().SetServer("localhost");
+			band.DoNavigate(Support.Web.Url("/files/first.torrent"));
+			Assert.True(Support.WaitFor(() => Support.Listed("first")));
+		}
+
+		[Fact]
+		public void ARepliesElementsNeedNoWhitespaceBetweenThem()
+		{
+			string stats = "<stats><downloaded>0</downloaded><uploaded>0</uploaded><status>Stopped</status><eta>1m</eta><share_ratio>0</share_ratio><download_average>0</download_average><upload_average>0</upload_average><health>1</health></stats>";
+			string reply = "<RESPONSE><ENTRY><_object_id>7</_object_id><torrent><name>a</name><size>1000000</size></torrent>" + stats
+				+ "</ENTRY><ENTRY><_object_id>8</_object_id><torrent><name>b</name><size>2000000</size></torrent>" + stats + "</ENTRY></RESPONSE>";
+			Stream stream = new MemoryStream(Encoding.UTF8.GetBytes(reply));
+
+			string list = new ResponseParser().DoParse(ref stream, Protocol.Commands.getDownloads).List;
+
+			foreach(string name in new[] { "a", "b" })
+			{
+				Assert.Equal(name == "a" ? "7" : "8", Support.Field(list, name, "ObjectID"));
+				Assert.Equal(name == "a" ? "1 MB" : "2 MB", Support.Field(list, name, "Size"));
+				Assert.Equal("Stopped", Support.Field(list, name, "Status"));
+				Assert.Equal("1", Support.Field(list, name, "Health"));
+			}
 		}
 
 		[Fact]

@@ -16,7 +16,7 @@ namespace CustomBandObjectLib
         /// the FileDownload event
         /// </summary>
         [DispId(270)]
-        void FileDownload(ref bool Cancel, ref bool Load);
+        void FileDownload(bool ActiveDocument, ref bool Cancel);
 
         /// <summary>
         /// Defines the event handler's signature for

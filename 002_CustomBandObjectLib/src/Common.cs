@@ -128,10 +128,10 @@ namespace CustomBandObjectLib
                 {
                     for (int counter = 0; counter < triggers.Length; counter++)
                     {
-                        // Each trigger gets a leading backslash so its first character is matched
-                        // literally; for example "download.php;get" becomes "\download.php|\get"
-                        // once the trailing '|' is trimmed.
-                        sb.Append("\\" + triggers[counter] + "|");
+                        // Each trigger is escaped so it is matched literally; for example
+                        // "download.php;get" becomes "download\.php|get" once the trailing '|' is
+                        // trimmed.
+                        sb.Append(System.Text.RegularExpressions.Regex.Escape(triggers[counter]) + "|");
                     }
                 }
             }
@@ -156,10 +156,13 @@ namespace CustomBandObjectLib
             // The first request sends no cookies, so sites that serve the file without a login are
             // recognised with a single round trip.
             WebResponse response = request.GetResponse();
+            string contentType = response.ContentType;
+            // Each response is closed once its type is read, so its connection is free again.
+            response.Close();
 
             // The link counts as a torrent only by its Content-Type header, whatever the URL looks
             // like.
-            if (response.ContentType == "application/x-bittorrent")
+            if (contentType == "application/x-bittorrent")
             {
                 return true;
             }
@@ -176,8 +179,10 @@ namespace CustomBandObjectLib
                 }
 
                 response = request.GetResponse();
+                contentType = response.ContentType;
+                response.Close();
 
-                if (response.ContentType == "application/x-bittorrent")
+                if (contentType == "application/x-bittorrent")
                 {
                     return true;
                 }

@@ -82,8 +82,12 @@ namespace CustomBandObjectLib
             {
                 Hide();
                 IE.Unadvise();
-                // The old PostThread stays subscribed to ActionEvent and SpecialFileDownloadEvent.
-                // Showing again adds a second set of handlers.
+                // The old PostThread leaves ActionEvent and SpecialFileDownloadEvent and stops
+                // polling, so showing again leaves only the new one's handlers.
+                if (Post != null)
+                {
+                    Post.Detach();
+                }
                 Post = null;
             }
         }
@@ -182,8 +186,11 @@ namespace CustomBandObjectLib
             if ((Styles & BandObjectStyle.Horizontal) != 0)
             {
                 // String value of CATID_CommBand is {00021494-0000-0000-C000-000000000046}
-                impCats.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
+                impCats.CreateSubKey("{00021494-0000-0000-C000-000000000046}").Close();
             }
+
+            impCats.Close();
+            clsidKey.Close();
         }
 
         [ComUnregisterFunction]
@@ -211,12 +218,14 @@ namespace CustomBandObjectLib
 
                 // delete value with CLSID as string, no exception if it doesn't exist
                 explorerKey.DeleteValue(clsid, false);
+                explorerKey.Close();
             }
 
             // delete CLSID settings tree (nuke recursively)
             RegistryKey clsidKey = regKey.CreateSubKey("CLSID");
-            // Throws if the CLSID key is absent, for example on a second unregister.
-            clsidKey.DeleteSubKeyTree(clsid);
+            // No exception if the CLSID key is absent, for example on a second unregister.
+            clsidKey.DeleteSubKeyTree(clsid, false);
+            clsidKey.Close();
         }
 
         public delegate void XmlChangeDelegate(string xml);

@@ -4,6 +4,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Amib.Threading;
+using SHDocVw;
 
 namespace CustomBandObjectLib
 {
@@ -25,7 +26,7 @@ namespace CustomBandObjectLib
         public event SpecialFileDownloadDelegate SpecialFileDownLoadEvent;
         
         /// <summary>
-        /// Copies of the last BeforeNavigate2 arguments, kept so FollowURL can replay that call
+        /// Copies of the last BeforeNavigate2 arguments, kept so FollowURL can navigate there again
         /// after a failed check.
         /// </summary>
         private object pDisp;
@@ -46,9 +47,9 @@ namespace CustomBandObjectLib
         /// Gets called when the browser encounters some type of torrent specific file
         /// i.e. .torrent file or a search.php?search=torrentType where downloads are allowed.
         /// </summary>
-        /// <param name="Cancel">Whether or not to cancel the download of this file</param>
-        /// <param name="Load">Whether or not to load this file into the browser</param>
-        public void FileDownload(ref bool Cancel, ref bool Load)
+        /// <param name="ActiveDocument">Whether the browser would show the file itself</param>
+        /// <param name="Cancel">Whether or not to cancel the browser's download of this file</param>
+        public void FileDownload(bool ActiveDocument, ref bool Cancel)
         {
             if (globalFlag)
             {
@@ -71,14 +72,14 @@ namespace CustomBandObjectLib
                 // URL, so the non-empty test is what keeps it from firing.
                 if (regSearch.IsMatch((string)URL) && torrentTypes != "")
                 {
-                    Load = true;
+                    Cancel = true;
                     // Site triggers need a network check first, so it runs off the browser thread
                     // and the event is raised later from FollowURL.
                     ThreadPool.QueueUserWorkItem(new WaitCallback((FollowURL)), (string)URL);
                 }
                 else if (regFile.IsMatch((string)URL))
                 {
-                    Load = true;
+                    Cancel = true;
                     // A direct ".torrent" link is taken on its name alone and raised at once with
                     // no content-type check.
                     SpecialFileDownLoadEvent(new SpecialFileDownloadEventArgs((string)URL));
@@ -142,14 +143,13 @@ namespace CustomBandObjectLib
 
             // Queue the check link work item
             IWorkItemResult wir = Pool.QueueWorkItem(new WorkItemCallback(CheckLink), sURL);
-            // The result is read only when the item has not finished yet by the time this line
-            // runs; if it has, bgood stays false and the link is treated as not a torrent.
-            if(!wir.IsCompleted)
+            try
             {
                 // GetResult blocks until CheckLink returns, and rethrows here if the web request
-                // failed.
+                // failed; a failed check leaves bgood false, as for a link that is no torrent.
                 bgood = (Boolean) wir.GetResult();
             }
+            catch { }
 
             if (bgood)
             {
@@ -159,10 +159,10 @@ namespace CustomBandObjectLib
             }
             else
             {       
-                // Clearing globalFlag makes the next FileDownload skip the matching, so the same
-                // link is not checked again in a loop.
+                // The browser navigates to the link again. Clearing globalFlag makes its
+                // FileDownload skip the matching, so the same link is not checked again in a loop.
                 globalFlag = false;
-                BeforeNavigate2(pDisp, ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers, ref Cancel);
+                ((InternetExplorer)pDisp).Navigate2(ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers);
             }
 
         }

@@ -23,6 +23,7 @@ namespace CustomBandObjectLib
         /// parsed.
         /// </summary>
         private ResponseObject obj = null;
+        private bool detached = false;
 
         public PostThread(CustomBandObject main, Common oCommon)
 		{
@@ -46,8 +47,9 @@ namespace CustomBandObjectLib
                 try
                 {
                     // Loops while the browser event sink is attached. ShowDW(false) and CloseDW
-                    // unadvise, which ends the loop after the current sleep.
-                    while (main.IE.IsAdvised())
+                    // unadvise, and ShowDW(false) detaches, which ends the loop after the current
+                    // sleep.
+                    while (main.IE.IsAdvised() && !detached)
                     {
                         RefreshDownloads(null);
                         // The refresh setting is in seconds; for example "5" gives a 5000 ms
@@ -68,6 +70,17 @@ namespace CustomBandObjectLib
             {
                 oCommon.Logger.WriteLog("Please, fill out the settings tab form and then restart Internet Explorer.", Log.LogType.Information);
             }
+        }
+
+        /// <summary>
+        /// Leaves the band's events and ends the polling; the band calls this when it hides, and
+        /// its next show makes a new PostThread.
+        /// </summary>
+        public void Detach()
+        {
+            main.ActionEvent -= new CustomBandObject.ActionDelegate(main_ActionEvent);
+            main.SpecialFileDownloadEvent -= new CustomBandObject.SpecialFileDownloadDelegate(main_SpecialFileDownloadEvent);
+            detached = true;
         }
 
         // sends request only to download from non-beyond unlimited torrent URL
@@ -127,9 +140,14 @@ namespace CustomBandObjectLib
         {
             Stream requestStream = request.GetRequestStream();
 
-            ExecCommand(ref requestStream, command, ref obj);
-
-            requestStream.Close();
+            try
+            {
+                ExecCommand(ref requestStream, command, ref obj);
+            }
+            finally
+            {
+                requestStream.Close();
+            }
         }
 
         private void GetResponse(ref HttpWebRequest request, Commands command)
@@ -144,8 +162,15 @@ namespace CustomBandObjectLib
         /// </summary>
         private void ParseResponse(Stream stream, Commands command)
         {
-            obj = oCommon.Parser.DoParse(ref stream, command);
-            stream.Close();
+            // The stream is closed even when the parse throws, so its connection is free again.
+            try
+            {
+                obj = oCommon.Parser.DoParse(ref stream, command);
+            }
+            finally
+            {
+                stream.Close();
+            }
             if (obj.List != null)
             {
                 // This throws NullReferenceException if nobody subscribed, and Send wraps it as a
@@ -203,6 +228,9 @@ namespace CustomBandObjectLib
                 Monitor.Enter(this);
 
                 Send(Commands.getDownloadManager);
+                // The id came with this job and is set under the lock, after the reply that may
+                // replace obj.
+                obj.DLObjectID = (string)state;
                 Send(Commands.stop);
             }
             catch (TorrentException err)
@@ -225,6 +253,7 @@ namespace CustomBandObjectLib
                 Monitor.Enter(this);
 
                 Send(Commands.getDownloadManager);
+                obj.DLObjectID = (string)state;
                 Send(Commands.start);
             }
             catch
@@ -245,6 +274,7 @@ namespace CustomBandObjectLib
                 Monitor.Enter(this);
 
                 Send(Commands.getDownloadManager);
+                obj.DLObjectID = (string)state;
                 Send(Commands.delete);
             }
             catch (TorrentException err)
@@ -265,6 +295,7 @@ namespace CustomBandObjectLib
                 Monitor.Enter(this);
 
                 Send(Commands.getDownloadManager);
+                obj.DLObjectID = (string)state;
                 Send(Commands.restart);
             }
             catch (TorrentException err)
@@ -321,10 +352,11 @@ namespace CustomBandObjectLib
             {
                 Monitor.Enter(this);
 
-                // torrent url
-                obj.Torrent = ParseTorrentStream(DownloadTorrentRequest((string)url));
+                // torrent url; set after getSingleton, whose parse may replace obj
+                string torrent = ParseTorrentStream(DownloadTorrentRequest((string)url));
 
                 Send(Commands.getSingleton);
+                obj.Torrent = torrent;
                 Send(Commands.getTorrentManager);
                 Send(Commands.createFromBEncodedData);
                 Send(Commands.getDownloadManager);
@@ -336,10 +368,13 @@ namespace CustomBandObjectLib
             }
             finally
             {
+                // Cleared, before the monitor is released, so a later command does not resend the
+                // torrent data.
+                if (obj != null)
+                {
+                    obj.Torrent = null;
+                }
                 Monitor.Exit(this);
-                // Cleared so a later command does not resend the torrent data. The monitor is
-                // already released at this point, though.
-                obj.Torrent = null;
                 Thread.CurrentThread.Abort();
             }
         }
@@ -366,7 +401,8 @@ namespace CustomBandObjectLib
 
         /// <summary>
         /// Hex-encodes the whole stream, two uppercase digits per byte; for example bytes 0x64 0x38
-        /// become "6438". Reading stops when ReadByte throws at end of stream.
+        /// become "6438". Reading stops when ReadByte throws at end of stream; any other failure
+        /// is a TorrentException.
         /// </summary>
         private string ParseTorrentStream(Stream input)
         {
@@ -383,9 +419,13 @@ namespace CustomBandObjectLib
                     stb.Append(reader.ReadByte().ToString("X2"));
                 }
             }
-            catch
+            catch (EndOfStreamException)
             {
                 fin = false;
+            }
+            catch (Exception e)
+            {
+                throw new TorrentException(e.Message);
             }
 
             reader.Close();
@@ -395,27 +435,22 @@ namespace CustomBandObjectLib
 
         /// <summary>
         /// Action codes: 0 starts, 1 stops, 2 deletes, 4 refreshes, and 3 or any other code does
-        /// nothing. The target ID is written before queueing, so a second action can overwrite it
-        /// before the first runs.
+        /// nothing. The target ID goes with the queued job, so each job acts on its own download.
         /// </summary>
         private void main_ActionEvent(int action, string objectID)
         {
             switch (action)
             {
                 case 0:
-                    // Throws if obj is still null because no response has arrived yet.
-                    obj.DLObjectID = objectID;
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(Start));
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Start), objectID);
                     return;
                 
                 case 1:
-                    obj.DLObjectID = objectID;
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(Stop));
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Stop), objectID);
                     return;
 
                 case 2:
-                    obj.DLObjectID = objectID;
-                    ThreadPool.QueueUserWorkItem(new WaitCallback(Delete));
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(Delete), objectID);
                     return;
 
                 case 3:

@@ -34,50 +34,45 @@ namespace CustomBandObjectLib
 				key.SetValue("Favorites","");
 
 			}
+			key.Close();
 		}
 
 		public string GetServer() 
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			// Each getter reopens the key read-only and returns the stored string; an empty string
-			// means the setting was never set.
-			return key.GetValue("Server").ToString();
+			// Each getter reopens the key read-only, closes it again and returns the stored string;
+			// an empty string means the setting was never set.
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Server").ToString();
 		}
 
 		public string GetPort() 
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			return key.GetValue("Port").ToString();
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Port").ToString();
 		}
 
 		public string GetLogin() 
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			return key.GetValue("Login").ToString();
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Login").ToString();
 		}
 
 		public string GetPassword() 
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			return key.GetValue("Password").ToString();
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Password").ToString();
 		}
 
 		public string GetRefresh() 
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			return key.GetValue("Refresh").ToString();
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Refresh").ToString();
 		}
 
 		public string GetFavorites()
 		{
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar");
-
-			return key.GetValue("Favorites").ToString();
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar"))
+				return key.GetValue("Favorites").ToString();
 		}
 
 		/// <summary>
@@ -86,9 +81,8 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public void SetFavorites(string favs)
 		{
-			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar",true);
-
-			key.SetValue("Favorites", favs);
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\TorrentBar",true))
+				key.SetValue("Favorites", favs);
 		}
 
 	}

@@ -17,10 +17,34 @@ namespace CustomBandObjectLib
             ReadElementString(ref obj, command);
         }
 
+        /// <summary>
+        /// ReadInnerXml leaves the reader on the node after the element, which may be the next
+        /// sibling; the loops' following Read then stays on that node instead of stepping past it.
+        /// </summary>
+        private bool onNextNode = false;
+
+        public override string ReadInnerXml()
+        {
+            string xml = base.ReadInnerXml();
+            onNextNode = true;
+            return xml;
+        }
+
+        public override bool Read()
+        {
+            if (!onNextNode)
+            {
+                return base.Read();
+            }
+
+            onNextNode = false;
+            return !EOF;
+        }
+
         public void ReadElementString(ref ResponseObject obj, Protocol.Commands command)
         {
             // read first single nodes
-            while (base.Read())
+            while (Read())
             {
                 if (base.NodeType == XmlNodeType.Element)
                 {
@@ -44,7 +68,7 @@ namespace CustomBandObjectLib
 
                         case "root":
                             // read other nodes
-                            while (base.Read())
+                            while (Read())
                             {
                                 switch (base.Name)
                                 {
@@ -84,7 +108,7 @@ namespace CustomBandObjectLib
 
                         case "root_torrent":
                             // read elements from torrent...
-                            while (base.Read())
+                            while (Read())
                             {
                                 switch (base.Name)
                                 {
@@ -98,7 +122,7 @@ namespace CustomBandObjectLib
 
                         case "root_stats":
                             // ...from stats
-                            while (base.Read())
+                            while (Read())
                             {
                                 switch (base.Name)
                                 {

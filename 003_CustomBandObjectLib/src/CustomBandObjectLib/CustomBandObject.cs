@@ -73,7 +73,7 @@ namespace CustomBandObjectLib
 
 		/// <summary>
 		/// A non-null Post doubles as the "already shown" flag, so repeated shows do nothing.
-		/// Hiding clears it, and the next show creates a new PostThread.
+		/// Hiding detaches and clears it, and the next show creates a new PostThread.
 		/// </summary>
 		public override void ShowDW(bool fShow)
 		{
@@ -93,6 +93,8 @@ namespace CustomBandObjectLib
 			{
 				base.Hide();
 				IE.Unadvise();
+				if(Post != null)
+					Post.Detach();
 				Post = null;
 			}
 		}
@@ -228,11 +230,13 @@ namespace CustomBandObjectLib
 
 			// Register Internet Explorer toolbar category.
 			if( ( bandObjectStyle & BandObjectStyle.InternetToolbar ) != 0 )
-				catKey.CreateSubKey("{00021494-0000-0000-C000-000000000046}");
+				catKey.CreateSubKey("{00021494-0000-0000-C000-000000000046}").Close();
+			catKey.Close();
+			rk.Close();
 		}
 
 		/// <summary>
-		/// DeleteSubKeyTree throws if the class key is already gone.
+		/// A class key that is already gone is left as it is.
 		/// </summary>
 		[ComUnregisterFunction]
 		public static void Unregister(Type t)
@@ -259,9 +263,11 @@ namespace CustomBandObjectLib
 			{
 				RegistryKey ieToolbarKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Toolbar");
 				ieToolbarKey.DeleteValue(bandGuid, false);
+				ieToolbarKey.Close();
 			}
 
-			Registry.ClassesRoot.CreateSubKey("CLSID").DeleteSubKeyTree(bandGuid);
+			using(RegistryKey clsidKey = Registry.ClassesRoot.CreateSubKey("CLSID"))
+				clsidKey.DeleteSubKeyTree(bandGuid, false);
 		}
 		#endregion
 	}

@@ -28,7 +28,7 @@ namespace CustomBandObjectLib
 		/// <summary>
 		/// A false globalFlag lets exactly one download pass untouched and is then reset to true.
 		/// </summary>
-		public void FileDownload(ref bool Cancel, ref bool Load)
+		public void FileDownload(bool ActiveDocument, ref bool Cancel)
 		{
 			if(globalFlag)
 			{
@@ -41,14 +41,14 @@ namespace CustomBandObjectLib
 				//Если совпадение есть, то запустим получение данных из всех перенаправлений
 				if(Regex.IsMatch((string)URL,sRegExT1) && sRegEx!="")
 				{
-					Load = true;
+					Cancel = true;
 					// The network check runs off the browser's event thread.
 					ThreadPool.QueueUserWorkItem(new WaitCallback(FollowURL),(string)URL);
 				}
 				//Если совпадения нет, то обработаем как torrent-файл
 				else if(Regex.IsMatch((string)URL,sRegExT2))
 				{
-					Load = true;
+					Cancel = true;
 					// A handler must be attached before downloads arrive.
 					SpecialFileDownLoadEvent(new SpecialFileDownloadEventArgs((string)URL));
 				}
@@ -96,7 +96,9 @@ namespace CustomBandObjectLib
 			//т.е. нашим URL
 			IWorkItemResult wir1 = Pool.QueueWorkItem(new WorkItemCallback(CheckLink), (string)sURL);
 			//Ждем результата операции во вернувший функции
-			isTor = (bool)wir1.GetResult();
+			// A check that fails, such as one that can't reach its host, counts as no torrent.
+			try { isTor = (bool)wir1.GetResult(); }
+			catch {}
 
 			//Если CheckLink==true, то запускаем событие DownLoad
 			if(isTor)

@@ -19,6 +19,7 @@ namespace CustomBandObjectLib
 		private CustomBandObject main;
 		private ResponseObject obj = null;
 		private Common oCommon;
+		private bool detached = false;
 
 		public PostThread(CustomBandObject main, Common oCommon)
 		{
@@ -41,7 +42,7 @@ namespace CustomBandObjectLib
 				{
 					// The refresh period comes from the registry in seconds, so "30" sleeps 30000
 					// ms. A non-numeric value throws, and the catch below logs it.
-					while(main.IE.IsAdvised()) { RefreshDownloads(null); Thread.Sleep(int.Parse(oCommon.Reg.GetRefresh())*1000); }
+					while(main.IE.IsAdvised() && !detached) { RefreshDownloads(null); Thread.Sleep(int.Parse(oCommon.Reg.GetRefresh())*1000); }
 					Thread.CurrentThread.Abort();
 				}
 				catch (Exception x)
@@ -53,6 +54,17 @@ namespace CustomBandObjectLib
 			{
 				oCommon.Logger.WriteLog("Please, fill out the settings tab form and then restart Internet Explorer.", Log.LogType.Information);
 			}
+		}
+
+		/// <summary>
+		/// Leaves the band's events and ends the polling after its current sleep; the band calls
+		/// this when it hides, and its next show makes a new PostThread.
+		/// </summary>
+		public void Detach()
+		{
+			main.ActionEvent -= new CustomBandObject.ActionDelegate(main_ActionEvent);
+			main.SpecialFileDownloadEvent -= new CustomBandObject.SpecialFileDownloadDelegate(main_SpecialFileDownloadEvent);
+			detached = true;
 		}
 
 		private Stream DownloadTorrentRequest(string url)
@@ -83,8 +95,8 @@ namespace CustomBandObjectLib
 		private void CreateCommand(ref HttpWebRequest request, Protocol.Commands command)
 		{
 			Stream requestStream =  request.GetRequestStream();
-			ExecCommand(ref requestStream, command, ref obj);
-			requestStream.Close();
+			try { ExecCommand(ref requestStream, command, ref obj); }
+			finally { requestStream.Close(); }
 		}
 
 		private void GetResponse(ref HttpWebRequest request, Protocol.Commands command)
@@ -152,6 +164,9 @@ namespace CustomBandObjectLib
 			{
 				Monitor.Enter(this);
 				Send(Protocol.Commands.getDownloadManager);
+				// The id came with this job and is set under the lock, after the reply that may
+				// replace obj.
+				obj.DLObjectID = (string)state;
 				Send(Protocol.Commands.stop);
 			}
 			catch (TorrentException x) 
@@ -172,6 +187,7 @@ namespace CustomBandObjectLib
 			{
 				Monitor.Enter(this);
 				Send(Protocol.Commands.getDownloadManager);
+				obj.DLObjectID = (string)state;
 				Send(Protocol.Commands.start);
 			}
 			catch(Exception) { Restart(state); }
@@ -188,6 +204,7 @@ namespace CustomBandObjectLib
 			{
 				Monitor.Enter(this);
 				Send(Protocol.Commands.getDownloadManager);
+				obj.DLObjectID = (string)state;
 				Send(Protocol.Commands.delete);
 			}
 			catch (TorrentException x) 
@@ -207,6 +224,7 @@ namespace CustomBandObjectLib
 			{
 				Monitor.Enter(this);
 				Send(Protocol.Commands.getDownloadManager);
+				obj.DLObjectID = (string)state;
 				Send(Protocol.Commands.restart);
 			}
 			catch (TorrentException x) 
@@ -251,10 +269,11 @@ namespace CustomBandObjectLib
 			try
 			{
 				Monitor.Enter(this);
-				// The torrent is fetched and hex-encoded before the lock-protected request chain
-				// begins.
-				obj.Torrent = ParseTorrentStream(DownloadTorrentRequest((string)url));
+				// The torrent is fetched and hex-encoded first, and set after getSingleton, whose
+				// reply may replace obj.
+				string torrent = ParseTorrentStream(DownloadTorrentRequest((string)url));
 				Send(Protocol.Commands.getSingleton);
+				obj.Torrent = torrent;
 				Send(Protocol.Commands.getTorrentManager);
 				Send(Protocol.Commands.createFromBEncodedData);
 				Send(Protocol.Commands.getDownloadManager);
@@ -266,9 +285,11 @@ namespace CustomBandObjectLib
 			}
 			finally
 			{
+				// Clears the hex payload, before the lock is released, so later requests do not
+				// carry it.
+				if (obj != null)
+					obj.Torrent = null;
 				Monitor.Exit(this);
-				// Clears the hex payload so later requests do not carry it.
-				obj.Torrent = null;
 				Thread.CurrentThread.Abort();
 			}
 		}
@@ -290,8 +311,8 @@ namespace CustomBandObjectLib
 		}
 
 		/// <summary>
-		/// Reads until ReadByte throws at end of stream. Each byte becomes two hex digits, so 0x0A
-		/// gives "0A".
+		/// Reads until ReadByte throws at end of stream; any other failure is a TorrentException.
+		/// Each byte becomes two hex digits, so 0x0A gives "0A".
 		/// </summary>
 		private string ParseTorrentStream(Stream input)
 		{
@@ -306,10 +327,11 @@ namespace CustomBandObjectLib
 				{
 					str.Append(binReader.ReadByte().ToString("X2"));
 				}
-				catch
+				catch (EndOfStreamException)
 				{
 					bReader=false;
 				}
+				catch (Exception y){ throw new TorrentException(y.Message); }
 			}
 			binReader.Close();
 			return (str.ToString());
@@ -325,20 +347,16 @@ namespace CustomBandObjectLib
 				ThreadPool.QueueUserWorkItem(RefreshDownloads);
 			if (action == (int)BandObjectAction.Type.Start)
 			{
-				// The target id is stored in the shared obj before queuing, so the queued job
-				// reads whichever id was set last.
-				obj.DLObjectID = objectID;
-				ThreadPool.QueueUserWorkItem(Start);
+				// The target id goes with the queued job, so each job acts on its own download.
+				ThreadPool.QueueUserWorkItem(Start, objectID);
 			}
 			if (action == (int)BandObjectAction.Type.Stop)
 			{
-				obj.DLObjectID = objectID;
-				ThreadPool.QueueUserWorkItem(Stop);
+				ThreadPool.QueueUserWorkItem(Stop, objectID);
 			}
 			if (action == (int)BandObjectAction.Type.Delete)
 			{
-				obj.DLObjectID = objectID;
-				ThreadPool.QueueUserWorkItem(Delete);
+				ThreadPool.QueueUserWorkItem(Delete, objectID);
 			}
 		}
 	}

@@ -27,6 +27,7 @@ namespace CustomBandObjectLib
 				RKey.SetValue("Refresh","");
 				RKey.SetValue("Favorites","");
 			}
+			RKey.Close();
 		}
 		/// <summary>
 		/// Each getter expects the key and value to exist. A missing one makes ToString throw
@@ -34,58 +35,58 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public string GetServer()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Server").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Server").ToString();
 		}
 		public string GetPort()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Port").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Port").ToString();
 		}
 		public string GetLogin()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Login").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Login").ToString();
 		}
 		public string GetPassword()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Password").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Password").ToString();
 		}
 		public string GetRefresh()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Refresh").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Refresh").ToString();
 		}
 		public string GetFavorites()
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar");
-			return RKey.GetValue("Favorites").ToString();
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar"))
+				return RKey.GetValue("Favorites").ToString();
 		}
 		public void SetServer(string server)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Server", server);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Server", server);
 		}
 		public void SetPort(string port)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Port", port);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Port", port);
 		}
 		public void SetLogin(string login)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Login", login);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Login", login);
 		}
 		public void SetPassword(string password)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Password", password);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Password", password);
 		}
 		public void SetRefresh(string refresh)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Refresh", refresh);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Refresh", refresh);
 		}
 		/// <summary>
 		/// Replaces the whole list, which must keep the four-field comma format LoadFavorites
@@ -93,8 +94,8 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public void SetFavorites(string favs)
 		{
-			RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true);
-			RKey.SetValue("Favorites", favs);
+			using(RegistryKey RKey = Registry.LocalMachine.OpenSubKey("Software\\TorrentBar", true))
+				RKey.SetValue("Favorites", favs);
 		}
 	}
 }

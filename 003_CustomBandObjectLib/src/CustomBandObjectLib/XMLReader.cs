@@ -19,6 +19,27 @@ namespace CustomBandObjectLib
 		{
 			this.ReadElementString(ref obj, command);
 		}
+		/// <summary>
+		/// ReadInnerXml leaves the reader on the node after the element, which may be the next
+		/// sibling; the loops' following Read then stays on that node instead of stepping past it.
+		/// </summary>
+		private bool onNextNode = false;
+
+		public override string ReadInnerXml()
+		{
+			string xml = base.ReadInnerXml();
+			onNextNode = true;
+			return xml;
+		}
+
+		public override bool Read()
+		{
+			if(!onNextNode)
+				return base.Read();
+			onNextNode = false;
+			return !this.EOF;
+		}
+
 		#region Methods
 		public void ReadElementString(ref ResponseObject obj, Protocol.Commands command)
 		{
