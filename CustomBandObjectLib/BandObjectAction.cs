@@ -2,7 +2,7 @@ namespace CustomBandObjectLib
 {
 	/// <summary>
 	/// The actions the band asks of PostThread. Start, Stop, Delete and Refresh keep the codes that
-	/// 002's PostThread gives the same actions; Play and Pause do nothing.
+	/// the earlier library's PostThread gives the same actions; Play and Pause do nothing.
 	/// </summary>
 	public class BandObjectAction
 	{
