@@ -6,8 +6,8 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// BandObject's own SetSite, which 002's band relies on: the site's service provider hands
-	/// the browser, and a COMException means there is none.
+	/// BandObject's own SetSite, which the earlier library's band relies on: the site's service
+	/// provider hands the browser, and a COMException means there is none.
 	/// </summary>
 	public class BandObjectTests
 	{
