@@ -72,7 +72,7 @@ namespace myListView
 
         public void ParseXML(string xml)
         {
-            ListViewItem lv2 = null;
+            ListViewItem row = null;
             bool firstElement = true;
 
             Items.Clear();
@@ -83,12 +83,9 @@ namespace myListView
             {
                 if (rd.NodeType == XmlNodeType.Element)
                 {
-                    // String.IsInterned returns the pooled instance or null; switching on it
-                    // compares by value, so only an element named "table" enters the case, and
-                    // names that were never interned yield null and fall through.
-                    switch (System.String.IsInterned(rd.Name))
+                    switch (rd.Name)
                     {
-                        case ("table"):
+                        case "table":
                             {
                                  firstElement = true;
                                  while (rd.Read())
@@ -125,32 +122,32 @@ namespace myListView
                                       if (rd.GetAttribute("show") == "1")
                                       {
                                           firstElement = false;
-                                          lv2 = Items.Add(rd.ReadString());
+                                          row = Items.Add(rd.ReadString());
                                       }
                                       else
                                       {
                                           firstElement = false;
-                                          lv2 = Items.Add(rd.ReadString());
+                                          row = Items.Add(rd.ReadString());
                                           Columns[0].Width=0;
                                       }
                                     else
                                       if (rd.GetAttribute("show") == "1")
                                     {
                                         firstElement = false;
-                                        lv2.SubItems.Add(rd.ReadString());
+                                        row.SubItems.Add(rd.ReadString());
                                     }
                                     else if (rd.Name == "Health")
                                         // Health also fills its own hidden column, so later values
                                         // keep their columns' indices.
-                                        lv2.ImageIndex = int.Parse(lv2.SubItems.Add(rd.ReadString()).Text) - 1;
+                                        row.ImageIndex = int.Parse(row.SubItems.Add(rd.ReadString()).Text) - 1;
                                     else
                                     {
                                         firstElement = false;
-                                        ListViewItem.ListViewSubItem sbItem=lv2.SubItems.Add(rd.ReadString());
+                                        ListViewItem.ListViewSubItem sbItem=row.SubItems.Add(rd.ReadString());
                                         // The subitem's index equals its column index, since
                                         // subitem 0 is the row text; for example the third value
                                         // sits at index 2 and hides column 2.
-                                        Columns[lv2.SubItems.IndexOf(sbItem)].Width=0;
+                                        Columns[row.SubItems.IndexOf(sbItem)].Width=0;
                                     }
                                 }
                             }
