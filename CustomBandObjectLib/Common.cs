@@ -69,7 +69,7 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public string[] GetTriggersArray(Uri uri)
 		{
-			searchString = FavHandler.GetFavoriteTrigger(uri.Host.ToString());
+			searchString = FavHandler.GetFavoriteTrigger(uri.Host);
 			string[] triggers=null;
 			if(searchString != null)
 				triggers = searchString.Split(';');

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace CustomBandObjectLib
 {
 	/// <summary>
-	/// Summary description for PointHelperClass.
+	/// Summary description for ConnectionPointHelperClass.
 	/// </summary>
 	public class ConnectionPointHelperClass
 	{

@@ -178,12 +178,11 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public void DoNavigate(object URL)
 		{
-			object URLtest = URL;
-			object ob2 = null;
-			object ob3 = null;
-			object ob4 = null;
-			object ob5 = null;
-			this.IE.Navigate2(ref URLtest, ref ob2, ref ob3, ref ob4, ref ob5);
+			object flags = null;
+			object targetFrameName = null;
+			object postData = null;
+			object headers = null;
+			this.IE.Navigate2(ref URL, ref flags, ref targetFrameName, ref postData, ref headers);
 		}
 
 		#endregion

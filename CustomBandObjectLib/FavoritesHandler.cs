@@ -3,7 +3,7 @@ using System;
 namespace CustomBandObjectLib
 {
 	/// <summary>
-	/// Summary description for ClassFavoritesHandler.
+	/// Summary description for FavoritesHandler.
 	/// </summary>
 	public class FavoritesHandler
 	{

@@ -21,32 +21,32 @@ namespace CustomBandObjectLib
 		/// Arguments of the last BeforeNavigate2, read later by FileDownload and FollowURL.
 		/// </summary>
 		private object pDisp, URL, Flags, TargetFrameName, PostData, Headers;
-		private bool Cancel, globalFlag=true;
+		private bool Cancel, checkNextDownload=true;
 
 		public IEEvents(){}
 
 		/// <summary>
-		/// A false globalFlag lets exactly one download pass untouched and is then reset to true.
+		/// A false checkNextDownload lets exactly one download pass untouched and is then reset to true.
 		/// </summary>
 		public void FileDownload(bool ActiveDocument, ref bool Cancel)
 		{
-			if(globalFlag)
+			if(checkNextDownload)
 			{
 				//Строим регулярное выражение на основе списка избранного
 				string sRegEx = BuildRegExString(new Uri((string)URL));
 				// A trigger followed by a query without dots, or by the end of the URL. Trigger
 				// ".php" makes "(?:\.php)(?:\?[^.]*|\z)" match "get.php?id=5".
-				string sRegExT1 = "(?:"+sRegEx+")(?:\\?[^.]*|\\z)";
-				string sRegExT2 = @"(?:\.torrent)(?:\?[^.]*|\z)";
+				string sRegExTrigger = "(?:"+sRegEx+")(?:\\?[^.]*|\\z)";
+				string sRegExTorrent = @"(?:\.torrent)(?:\?[^.]*|\z)";
 				//Если совпадение есть, то запустим получение данных из всех перенаправлений
-				if(Regex.IsMatch((string)URL,sRegExT1) && sRegEx!="")
+				if(Regex.IsMatch((string)URL,sRegExTrigger) && sRegEx!="")
 				{
 					Cancel = true;
 					// The network check runs off the browser's event thread.
-					ThreadPool.QueueUserWorkItem(new WaitCallback(FollowURL),(string)URL);
+					ThreadPool.QueueUserWorkItem(new WaitCallback(FollowURL),URL);
 				}
 				//Если совпадения нет, то обработаем как torrent-файл
-				else if(Regex.IsMatch((string)URL,sRegExT2))
+				else if(Regex.IsMatch((string)URL,sRegExTorrent))
 				{
 					Cancel = true;
 					// A handler must be attached before downloads arrive.
@@ -56,14 +56,14 @@ namespace CustomBandObjectLib
 					return;
 			}
 			else
-				globalFlag = true;
+				checkNextDownload = true;
 		}
 
 		public void DocumentComplete(object pDisp, ref object URL)
 		{
 		}
 
-		public void NewWindow3(ref object a, ref bool b, uint c, string d, string e)
+		public void NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
 		{
 		}
 
@@ -94,10 +94,10 @@ namespace CustomBandObjectLib
 			bool isTor=false;
 			//Запускаем проверку URL параметром являющимся полученной строкой URL (sURL)
 			//т.е. нашим URL
-			IWorkItemResult wir1 = Pool.QueueWorkItem(new WorkItemCallback(CheckLink), (string)sURL);
+			IWorkItemResult wir = Pool.QueueWorkItem(new WorkItemCallback(CheckLink), sURL);
 			//Ждем результата операции во вернувший функции
 			// A check that fails, such as one that can't reach its host, counts as no torrent.
-			try { isTor = (bool)wir1.GetResult(); }
+			try { isTor = (bool)wir.GetResult(); }
 			catch {}
 
 			//Если CheckLink==true, то запускаем событие DownLoad
@@ -107,7 +107,7 @@ namespace CustomBandObjectLib
 				return;
 			}
 			//Иначе браузер снова переходит по той же ссылке, и её FileDownload пропускается
-			globalFlag = false;
+			checkNextDownload = false;
 			((InternetExplorer)pDisp).Navigate2(ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers);
 			return;
 		}

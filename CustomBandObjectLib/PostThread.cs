@@ -74,7 +74,7 @@ namespace CustomBandObjectLib
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 				// Browser cookies for the host are attached only when that host is marked for this
 				// in favourites, for sites that need a login to serve the torrent.
-				if (oCommon.FavHandler.GetFavoriteCookie(new Uri(url).Host.ToString()))
+				if (oCommon.FavHandler.GetFavoriteCookie(new Uri(url).Host))
 					request.CookieContainer = Common.GetUriCookieContainer(new Uri(url));
 
 				WebResponse response = request.GetResponse();
@@ -298,7 +298,7 @@ namespace CustomBandObjectLib
 		{
 			// Hosts marked for download are fetched locally and uploaded as data. Every other host
 			// gets only its URL sent to the server.
-			if (oCommon.FavHandler.GetFavoriteDownLoad(new Uri(url).Host.ToString()))
+			if (oCommon.FavHandler.GetFavoriteDownLoad(new Uri(url).Host))
 			{
 				oCommon.Logger.WriteLog("Downloading file " + url, Log.LogType.Information);
 				ThreadPool.QueueUserWorkItem(UploadTorrentFile, url);

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 namespace CustomBandObjectLib
 {
 	/// <summary>
-	/// Summary description for ClassRegistryHandler.
+	/// Summary description for RegistryHandler.
 	/// </summary>
 	public class RegistryHandler
 	{

@@ -126,7 +126,7 @@ namespace CustomBandObjectLib
 		{
 			// Reset so that a response without a list does not re-send the previous one.
 			obj.List = null;
-			XMLReader oReader = new XMLReader(ref obj, ref stream, command);
+			new XMLReader(ref obj, ref stream, command);
 			if (obj.List != null || command == Protocol.Commands.getDownloads)
 			{
 				// Wraps the raw list fragments in an ISO-8859-1 XML declaration and a single LIST

@@ -17,7 +17,7 @@ namespace CustomBandObjectLib
 		/// </summary>
 		public XMLReader(ref ResponseObject obj, ref Stream stream, Protocol.Commands command) : base(stream)
 		{
-			this.ReadElementString(ref obj, command);
+			this.ReadResponse(ref obj, command);
 		}
 		/// <summary>
 		/// ReadInnerXml leaves the reader on the node after the element, which may be the next
@@ -41,7 +41,7 @@ namespace CustomBandObjectLib
 		}
 
 		#region Methods
-		public void ReadElementString(ref ResponseObject obj, Protocol.Commands command)
+		public void ReadResponse(ref ResponseObject obj, Protocol.Commands command)
 		{
 			while(this.Read())
 			{
@@ -288,7 +288,7 @@ namespace CustomBandObjectLib
 				case "upload_average":
 					return  new StringBuilder(string.Empty).AppendFormat("{0:0.##}", (decimal.Parse(this.TrimString(entry)) / 1000)).ToString() + " KB/s";
 				case "_object_id":
-					return  new StringBuilder(this.TrimString(entry)).ToString();
+					return this.TrimString(entry);
 			}
 
 			return "";
