@@ -96,7 +96,7 @@ namespace CustomBandObjectLib
         /// </summary>
         public string[] GetTriggersArray(Uri uri)
         {
-            searchString = FavHandler.GetFavoriteTrigger(uri.Host.ToString());
+            searchString = FavHandler.GetFavoriteTrigger(uri.Host);
 
             char[] splitter = { ';' };
             string[] triggers = null;

@@ -39,7 +39,7 @@ namespace CustomBandObjectLib
 
         private void InitializeComponent()
         {
-            ((Control)(this)).BackColor = System.Drawing.SystemColors.Control;
+            this.BackColor = System.Drawing.SystemColors.Control;
             this.Name = "BandObject";
         }
 
@@ -135,13 +135,12 @@ namespace CustomBandObjectLib
         /// </summary>
         public void DoNavigate(object URL)
         {
-            Object oURL = URL;
-            Object Null = null;
-            Object Null1 = null;
-            Object Null2 = null;
-            Object Null3 = null;
+            Object flags = null;
+            Object targetFrameName = null;
+            Object postData = null;
+            Object headers = null;
 
-            IE.Navigate2(ref oURL, ref Null, ref Null1, ref Null2, ref Null3);
+            IE.Navigate2(ref URL, ref flags, ref targetFrameName, ref postData, ref headers);
         }
 
         // (de)register BHO and Band Object

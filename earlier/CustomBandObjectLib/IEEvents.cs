@@ -41,7 +41,7 @@ namespace CustomBandObjectLib
         /// When false, the next FileDownload does no matching and only sets the flag back to true,
         /// so exactly one download event goes unexamined.
         /// </summary>
-        bool globalFlag = true;
+        bool checkNextDownload = true;
 
         /// <summary>
         /// Gets called when the browser encounters some type of torrent specific file
@@ -51,7 +51,7 @@ namespace CustomBandObjectLib
         /// <param name="Cancel">Whether or not to cancel the browser's download of this file</param>
         public void FileDownload(bool ActiveDocument, ref bool Cancel)
         {
-            if (globalFlag)
+            if (checkNextDownload)
             {
                 // URL is the address stored by the last BeforeNavigate2, so that event must fire
                 // before this one.
@@ -75,7 +75,7 @@ namespace CustomBandObjectLib
                     Cancel = true;
                     // Site triggers need a network check first, so it runs off the browser thread
                     // and the event is raised later from FollowURL.
-                    ThreadPool.QueueUserWorkItem(new WaitCallback((FollowURL)), (string)URL);
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(FollowURL), URL);
                 }
                 else if (regFile.IsMatch((string)URL))
                 {
@@ -87,7 +87,7 @@ namespace CustomBandObjectLib
             }
             else
             {
-                globalFlag = true;
+                checkNextDownload = true;
             }
         }
 
@@ -102,7 +102,7 @@ namespace CustomBandObjectLib
 
         #region CustomEvents
 
-        public void NewWindow3(ref object a, ref bool b, uint c, string d, string e)
+        public void NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
         {
         }
 
@@ -159,9 +159,9 @@ namespace CustomBandObjectLib
             }
             else
             {       
-                // The browser navigates to the link again. Clearing globalFlag makes its
+                // The browser navigates to the link again. Clearing checkNextDownload makes its
                 // FileDownload skip the matching, so the same link is not checked again in a loop.
-                globalFlag = false;
+                checkNextDownload = false;
                 ((InternetExplorer)pDisp).Navigate2(ref URL, ref Flags, ref TargetFrameName, ref PostData, ref Headers);
             }
 

@@ -387,7 +387,7 @@ namespace CustomBandObjectLib
         {
             Uri uri = new Uri(url);
 
-            if (oCommon.FavHandler.GetFavoriteDownLoad(uri.Host.ToString()))
+            if (oCommon.FavHandler.GetFavoriteDownLoad(uri.Host))
             {
                 oCommon.Logger.WriteLog("Downloading file " + url, Log.LogType.Information);
                 ThreadPool.QueueUserWorkItem(new WaitCallback(UploadTorrentFile), url);

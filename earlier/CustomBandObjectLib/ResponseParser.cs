@@ -22,7 +22,7 @@ namespace CustomBandObjectLib
             obj.List = null;
 
             // The parse happens entirely inside the reader's constructor.
-            XMLReader reader = new XMLReader(ref obj, ref stream, command);
+            new XMLReader(ref obj, ref stream, command);
 
             if (obj.List != null)
             {

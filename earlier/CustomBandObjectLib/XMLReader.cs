@@ -14,7 +14,7 @@ namespace CustomBandObjectLib
         public XMLReader(ref ResponseObject obj, ref Stream stream, Protocol.Commands command)
             : base(stream)
         {
-            ReadElementString(ref obj, command);
+            ReadResponse(ref obj, command);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace CustomBandObjectLib
             return !EOF;
         }
 
-        public void ReadElementString(ref ResponseObject obj, Protocol.Commands command)
+        public void ReadResponse(ref ResponseObject obj, Protocol.Commands command)
         {
             // read first single nodes
             while (Read())
@@ -83,7 +83,7 @@ namespace CustomBandObjectLib
                                         Stream stream = GetStream("<root_" + element + ">"
                                             + ReadInnerXml() + "</root_" + element + ">");
 
-                                        XMLReader reader = new XMLReader(ref obj, ref stream, command);
+                                        new XMLReader(ref obj, ref stream, command);
 
                                         stream.Close();
                                         break;
@@ -101,7 +101,7 @@ namespace CustomBandObjectLib
                             // read torrents here
                             obj.List += "<table>";
                             Stream stream_root = GetStream("<root>" + ReadInnerXml() + "</root>");
-                            XMLReader reader_torrent = new XMLReader(ref obj, ref stream_root, command);
+                            new XMLReader(ref obj, ref stream_root, command);
                             obj.List += "</table>";
                             stream_root.Close();
                             break;
@@ -299,15 +299,15 @@ namespace CustomBandObjectLib
 
                 case "size":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / new decimal(1000000)).ToString() + " MB";
+                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / 1000000).ToString() + " MB";
 
                 case "downloaded":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / new decimal(1000000)).ToString() + " MB";
+                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / 1000000).ToString() + " MB";
 
                 case "uploaded":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / new decimal(1000000)).ToString() + " MB";
+                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / 1000000).ToString() + " MB";
 
                 case "status":
                     return TrimString(entry);
@@ -317,19 +317,18 @@ namespace CustomBandObjectLib
 
                 case "share_ratio":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.000}", decimal.Parse(TrimString(entry)) / new decimal(1000)).ToString();
+                        AppendFormat("{0:0.000}", decimal.Parse(TrimString(entry)) / 1000).ToString();
 
                 case "download_average":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / new decimal(1000)).ToString() + " KB/s";
+                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / 1000).ToString() + " KB/s";
 
                 case "upload_average":
                     return new StringBuilder(string.Empty).
-                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / new decimal(1000)).ToString() + " KB/s";
+                        AppendFormat("{0:0.##}", decimal.Parse(TrimString(entry)) / 1000).ToString() + " KB/s";
 
                 case "_object_id":
-                    return new StringBuilder(TrimString(entry)).
-                        ToString();
+                    return TrimString(entry);
 
                 default:
                     return "";
